@@ -1,0 +1,29 @@
+namespace Torbelio.Sap2000
+{
+    public sealed partial class DynamicAdapter : ISapAdapter
+    {
+        public int RespComboAddDesignDefaultCombos(bool steel, bool concrete, bool aluminum, bool coldFormed)
+        {
+            return Code(_m.RespCombo.AddDesignDefaultCombos(steel, concrete, aluminum, coldFormed));
+        }
+
+        public SapCaseStatus AnalyzeGetCaseStatus()
+        {
+            var names = new string[0]; var status = new int[0]; int num = 0;
+            int code = Code(_m.Analyze.GetCaseStatus(ref num, ref names, ref status));
+            return new SapCaseStatus { ReturnCode = code, Names = names ?? new string[0], Status = status ?? new int[0] };
+        }
+
+        public SapFrameForces ResultsFrameForce(string group)
+        {
+            var objs = new string[0]; var el = new string[0]; var loads = new string[0]; var locs = new double[0]; var rel = new double[0]; var p = new string[0]; var step = new double[0];
+            var pArr = new double[0]; var v2 = new double[0]; var v3 = new double[0]; var t = new double[0]; var m2 = new double[0]; var m3 = new double[0];
+            int num = 0;
+            int code = Code(_m.Results.FrameForce(group, 2, ref num, ref objs, ref locs, ref el, ref rel, ref loads, ref p, ref step, ref pArr, ref v2, ref v3, ref t, ref m2, ref m3));
+            return new SapFrameForces { ReturnCode = code, Count = num, Obj = objs ?? new string[0], Case = loads ?? new string[0], P = pArr ?? new double[0], V2 = v2 ?? new double[0], V3 = v3 ?? new double[0], T = t ?? new double[0], M2 = m2 ?? new double[0], M3 = m3 ?? new double[0] };
+        }
+
+        public SapJointRows ResultsJointDispl(string group) { return JointRows(true, group); }
+        public SapJointRows ResultsJointReactGroup(string group) { return JointRows(false, group); }
+    }
+}

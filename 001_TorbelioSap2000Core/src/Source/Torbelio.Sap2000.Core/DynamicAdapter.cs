@@ -1,0 +1,37 @@
+namespace Torbelio.Sap2000
+{
+    /// <summary>
+    /// SAP2000 Adapter.
+    /// Implements <see cref="ISapAdapter"/>.
+    /// </summary>
+    public sealed partial class DynamicAdapter
+        : ISapAdapter
+    {
+        public int StaticLinearSetCase(string name)
+            => Code(this._m.LoadCases.StaticLinear.SetCase(
+                name));
+
+        public int StaticLinearSetLoads(
+            string name, string[] patterns, double[] scaleFactors)
+        {
+            int n = patterns.Length;
+            string[] loadTypes = new string[n];
+            for (int I = 0; I < n; I++) loadTypes[I] = "Load";
+
+            // These are passed as ref parameters so create local variables
+            string[] tmpPatterns = (string[])patterns.Clone();
+            double[] tmpScaleFactors = (double[])scaleFactors.Clone();
+
+            return Code(this._m.LoadCases.StaticLinear.SetLoads(
+                name, n, ref loadTypes, ref tmpPatterns, ref tmpScaleFactors));
+        }
+
+        public int StaticNonlinearSetCase(string name)
+            => Code(this._m.LoadCases.StaticNonlinear.SetCase(
+                name));
+
+        public int StaticNonlinearSetGeometricNonlinearity(string name, int type)
+            => Code(this._m.LoadCases.StaticNonlinear.SetGeometricNonlinearity(
+                name, type));
+    }
+}

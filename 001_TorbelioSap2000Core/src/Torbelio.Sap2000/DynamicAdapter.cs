@@ -1,0 +1,47 @@
+namespace Torbelio.Sap2000
+{
+    /// <summary>
+    /// An <see cref="ISapAdapter"/> that uses C#'s <c>dynamic</c> keyword to access
+    /// the SAP2000 API at runtime. Method calls on the underlying COM object are
+    /// dispatched through the dynamic language runtime (DLR).
+    /// </summary>
+    public sealed partial class DynamicAdapter : ISapAdapter
+    {
+        /// <summary>Sets the load patterns and scale factors of a nonlinear static load case.</summary>
+        public int StaticNonlinearSetLoads(string name, string[] patterns, double[] scaleFactors)
+        {
+            var n = patterns.Length;
+            var dummy = new string[n];
+            for (int i = 0; i < n; i++) dummy[i] = "Load";
+            var pats = (string[])patterns.Clone();
+            var sf = (double[])scaleFactors.Clone();
+            return Code(_m.LoadCases.StaticNonlinear.SetLoads(name, n, ref dummy, ref pats, ref sf));
+        }
+
+        /// <summary>Sets the initial case for a linear static load case.</summary>
+        public int StaticLinearSetInitialCase(string name, string initialCase)
+        {
+            return Code(_m.LoadCases.StaticLinear.SetInitialCase(name, initialCase));
+        }
+
+        /// <summary>Adds a new response combination.</summary>
+        public int RespComboAdd(string name, int type)
+        {
+            return Code(_m.RespCombo.Add(name, type));
+        }
+
+        /// <summary>Defines a case-list term for a response combination.</summary>
+        public int RespComboSetCaseList(string name, int termType, string termName, double scaleFactor)
+        {
+            int t = termType;
+            return Code(_m.RespCombo.SetCaseList(name, ref t, termName, scaleFactor));
+        }
+
+        /// <summary>Applies a force load to a point object.</summary>
+        public int PointObjSetLoadForce(string joint, string pattern, double[] values, bool replace, string csys)
+        {
+            var v = (double[])values.Clone();
+            return Code(_m.PointObj.SetLoadForce(joint, pattern, ref v, replace, csys));
+        }
+    }
+}
