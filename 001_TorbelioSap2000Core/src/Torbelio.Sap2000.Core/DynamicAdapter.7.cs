@@ -19,7 +19,7 @@ namespace Torbelio.Sap2000
             return rows;
         }
 
-        private static SapNameList Names(Func<SapNameList> read)
+        private SapNameList Names(Func<SapNameList> read)
         {
             try { return read(); }
             catch (MissingMemberException) { return new SapNameList { ReturnCode = 1, Names = new string[0] }; }

@@ -29,6 +29,9 @@ namespace Torbelio.Sap2000
             return candidate;
         }
     }
+    // What Security.CheckOrigin says of a request's Origin header.
+    public enum OriginVerdict { None, Allowed, Refused }
+
     public static class Security
     {
         // Compared without stopping at the first difference, so how long the

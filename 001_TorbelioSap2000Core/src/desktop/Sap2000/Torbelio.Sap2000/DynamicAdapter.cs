@@ -18,7 +18,7 @@ namespace Torbelio.Sap2000
             _m = LateBound.For(sapModel);
         }
 
-        private static int Code(object value)
+        private int Code(object value)
         {
             if (value == null) return 0;
             if (value is int) return (int)value;

@@ -25,6 +25,18 @@ namespace Torbelio.Sap2000
         public List<SapComboTerm> Terms { get; set; } = new List<SapComboTerm>();
     }
 
+    public sealed class SnapJoint
+    {
+        public string Name { get; set; }
+        public double X { get; set; }
+        public double Y { get; set; }
+        public double Z { get; set; }
+        public bool[] Restraint { get; set; }
+        public string Story { get; set; }
+        public string Label { get; set; }
+        public string Diaphragm { get; set; }
+    }
+
     public sealed class SnapFrame
     {
         public string Name { get; set; }
