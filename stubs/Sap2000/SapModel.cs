@@ -800,12 +800,12 @@ namespace Sap2000
     {
         internal CaseCalls(SapModel model) : base(model)
         {
-            StaticLinear = new StaticCaseCalls(model, false);
-            StaticNonlinear = new StaticCaseCalls(model, true);
+            StaticLinear = new LinearCaseCalls(model);
+            StaticNonlinear = new NonlinearCaseCalls(model);
         }
 
-        public StaticCaseCalls StaticLinear { get; }
-        public StaticCaseCalls StaticNonlinear { get; }
+        public LinearCaseCalls StaticLinear { get; }
+        public NonlinearCaseCalls StaticNonlinear { get; }
 
         public int Delete(string name)
         {
@@ -818,7 +818,7 @@ namespace Sap2000
     }
 
     /// <summary>A linear or a nonlinear static case; a SetCase on a name in use starts it afresh.</summary>
-    public sealed class StaticCaseCalls : Part
+    public abstract class StaticCaseCalls : Part
     {
         readonly bool _nonlinear;
         internal StaticCaseCalls(SapModel model, bool nonlinear) : base(model) { _nonlinear = nonlinear; }
@@ -844,6 +844,13 @@ namespace Sap2000
             return 0;
         }
 
+        internal bool Own(string name, out LoadCase loadCase) => D.Cases.TryGetValue(name, out loadCase) && loadCase.Nonlinear == _nonlinear;
+    }
+
+    public sealed class LinearCaseCalls : StaticCaseCalls
+    {
+        internal LinearCaseCalls(SapModel model) : base(model, false) { }
+
         /// <summary>The case starts from the end of another case, or from zero with "".</summary>
         public int SetInitialCase(string name, string initialCase)
         {
@@ -852,6 +859,11 @@ namespace Sap2000
             loadCase.Initial = initialCase ?? "";
             return 0;
         }
+    }
+
+    public sealed class NonlinearCaseCalls : StaticCaseCalls
+    {
+        internal NonlinearCaseCalls(SapModel model) : base(model, true) { }
 
         /// <summary>0 none, 1 P-delta, 2 P-delta with large displacements.</summary>
         public int SetGeometricNonlinearity(string name, int nlGeomType)
@@ -860,8 +872,6 @@ namespace Sap2000
             loadCase.Geometric = nlGeomType;
             return 0;
         }
-
-        bool Own(string name, out LoadCase loadCase) => D.Cases.TryGetValue(name, out loadCase) && loadCase.Nonlinear == _nonlinear;
     }
 
     public sealed class ComboCalls : Part
