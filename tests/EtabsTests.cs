@@ -12,16 +12,14 @@ namespace IxraNex.Tests
     {
         readonly Mock<IEtabsAdapter> _etabs = Blank.Mock<IEtabsAdapter>();
 
-        static SapNameList Names(params string[] names) => new SapNameList { Names = names };
-
         static EtabsTableData Table(string[] fields, params string[][] rows) => new EtabsTableData { Fields = fields, Rows = rows.ToList() };
 
         [Fact]
         public void Job16_TablesAreReadFoundAndListed()
         {
             _etabs.Setup(e => e.GetPresentUnits()).Returns(3);
-            _etabs.Setup(e => e.LoadCasesGetNameList()).Returns(Names("Dead", ""));
-            _etabs.Setup(e => e.RespComboGetNameList()).Returns(Names("C1"));
+            _etabs.Setup(e => e.LoadCasesGetNameList()).Returns(Blank.Names("Dead", ""));
+            _etabs.Setup(e => e.RespComboGetNameList()).Returns(Blank.Names("C1"));
             _etabs.Setup(e => e.ReadTable("Story Drifts", null, "")).Returns(Table(new[] { "Story", "Drift" },
                 new[] { "S1", "0.01" }, new[] { "S2", "0.02" }, new[] { "Roof", "0.03" }));
             var reply = TableService.Read(_etabs.Object, new TableRequest { Key = "Story Drifts", Find = "s", Limit = 1 });
@@ -45,8 +43,8 @@ namespace IxraNex.Tests
         [Fact]
         public void Job17_ReaderWalksWhatOnlyEtabsHas()
         {
-            _etabs.Setup(e => e.PointObjGetNameList()).Returns(Names("1", "2", "M"));
-            _etabs.Setup(e => e.FrameObjGetNameList()).Returns(Names("F1"));
+            _etabs.Setup(e => e.PointObjGetNameList()).Returns(Blank.Names("1", "2", "M"));
+            _etabs.Setup(e => e.FrameObjGetNameList()).Returns(Blank.Names("F1"));
             _etabs.Setup(e => e.FrameObjGetPoints("F1")).Returns(new SapEnds { I = "1", J = "2" });
             _etabs.Setup(e => e.PointLabels()).Returns(new EtabsLabels { Names = new[] { "1" }, Labels = new[] { "L1" }, Stories = new[] { "Story1" } });
             _etabs.Setup(e => e.PointDiaphragm("M")).Returns("D1");
@@ -79,7 +77,7 @@ namespace IxraNex.Tests
         [Fact]
         public void Job18_AnalysisReadsEtabsTablesFoldedToOneRowEach()
         {
-            _etabs.Setup(e => e.LoadCasesGetNameList()).Returns(Names("Dead", "Modal"));
+            _etabs.Setup(e => e.LoadCasesGetNameList()).Returns(Blank.Names("Dead", "Modal"));
             _etabs.Setup(e => e.ResultsModalParticipatingMassRatios()).Returns(new SapModalRatios { Case = new[] { "Modal" }, Period = new[] { 0.4 } });
             _etabs.Setup(e => e.StoryDrifts()).Returns(new List<EtabsStoryDrift>
             {

@@ -140,6 +140,8 @@ namespace IxraNex.Tests
     {
         public static Mock<T> Mock<T>() where T : class => new Mock<T> { DefaultValueProvider = new Blank() };
 
+        public static SapNameList Names(params string[] names) => new SapNameList { Names = names };
+
         protected override object GetDefaultValue(Type type, Mock mock)
         {
             if (type.IsValueType) return Activator.CreateInstance(type);

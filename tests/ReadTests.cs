@@ -11,14 +11,12 @@ namespace IxraNex.Tests
     {
         readonly Mock<ISapAdapter> _sap = Blank.Mock<ISapAdapter>();
 
-        static SapNameList Names(params string[] names) => new SapNameList { Names = names };
-
         [Fact]
         public void AModelPastTheLimitsKeepsOnlyItsCountsAndLists()
         {
-            _sap.Setup(s => s.PointObjGetNameList()).Returns(Names(Enumerable.Range(1, Reader.MaxJoints + 1).Select(i => i.ToString()).ToArray()));
-            _sap.Setup(s => s.FrameObjGetNameList()).Returns(Names("F1"));
-            _sap.Setup(s => s.PropFrameGetNameList()).Returns(Names("IPE300", ""));
+            _sap.Setup(s => s.PointObjGetNameList()).Returns(Blank.Names(Enumerable.Range(1, Reader.MaxJoints + 1).Select(i => i.ToString()).ToArray()));
+            _sap.Setup(s => s.FrameObjGetNameList()).Returns(Blank.Names("F1"));
+            _sap.Setup(s => s.PropFrameGetNameList()).Returns(Blank.Names("IPE300", ""));
             var snapshot = Reader.Run(_sap.Object);
             Assert.True(snapshot.Truncated);
             Assert.Equal(Reader.MaxJoints + 1, snapshot.JointCount);
@@ -44,12 +42,12 @@ namespace IxraNex.Tests
         [Fact]
         public void AJointOrFrameThatWillNotAnswerIsNamedAndReleasesAndModifiersAreKept()
         {
-            _sap.Setup(s => s.PointObjGetNameList()).Returns(Names("1", "2"));
+            _sap.Setup(s => s.PointObjGetNameList()).Returns(Blank.Names("1", "2"));
             _sap.Setup(s => s.PointObjGetCoordCartesian("2")).Returns(new SapCoords { ReturnCode = 1 });
-            _sap.Setup(s => s.FrameObjGetNameList()).Returns(Names("F1"));
+            _sap.Setup(s => s.FrameObjGetNameList()).Returns(Blank.Names("F1"));
             _sap.Setup(s => s.FrameObjGetReleases("F1")).Returns(new SapReleases { J = new[] { false, false, false, false, true, true } });
             _sap.Setup(s => s.FrameObjGetModifiers("F1")).Returns(new SapValues { Values = new double[] { 1, 1, 1, 1, 1, 0.7, 1, 1 } });
-            _sap.Setup(s => s.RespComboGetNameList()).Returns(Names("ULS"));
+            _sap.Setup(s => s.RespComboGetNameList()).Returns(Blank.Names("ULS"));
             _sap.Setup(s => s.RespComboGetCaseList("ULS")).Returns(new SapComboTerms { ReturnCode = 1 });
             var snapshot = Reader.Run(_sap.Object);
             Assert.Equal(new[] { "1" }, snapshot.Joints.Select(j => j.Name));
@@ -92,7 +90,7 @@ namespace IxraNex.Tests
         [Fact]
         public void ModalCasesAreDeselectedBeforeTheOtherTables()
         {
-            _sap.Setup(s => s.LoadCasesGetNameList()).Returns(Names("DEAD", "MODAL"));
+            _sap.Setup(s => s.LoadCasesGetNameList()).Returns(Blank.Names("DEAD", "MODAL"));
             _sap.Setup(s => s.ResultsModalParticipatingMassRatios()).Returns(new SapModalRatios
                 { Case = new[] { "MODAL", "MODAL" }, Period = new[] { 0.5, 0.2 }, Ux = new[] { 0.8 } });
             var results = AnalysisService.Run(_sap.Object, new AnalyzeRequest { Run = false });
