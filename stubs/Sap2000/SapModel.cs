@@ -1,6 +1,6 @@
 // Stand-in for SAP2000's SapModel object, the live model SAP2000 hands a plugin's Main. SAP2000 is a
 // Windows CAD host and cannot run here, so this plain in-memory model (Model.cs) answers the calls
-// of shared/sap2000-calls.txt and no other, with the members those calls name, so that LateBound
+// that DynamicAdapter makes and no other, with the members those calls name, so that LateBound
 // binds them. A setter stores, a getter answers from what was stored, a delete removes, each
 // answering 0; a call that names something the model does not have, or adds a name already taken,
 // answers 1. There is no solver: RunAnalysis marks the cases finished, base reactions balance the
