@@ -60,7 +60,7 @@ namespace IxraNex.Tests
         }
 
         /// <summary>
-        /// Three joints and two frames, a joint load, saved into the temporary folder so that undo never needs the
+        /// Three joints and two frames, a joint load and a point load halfway along the beam, saved into the temporary folder so that undo never needs the
         /// user's documents.
         /// </summary>
         public string Portal(string title = "Portal", bool confirm = true) => @"{""confirm"": " + (confirm ? "true" : "false")
@@ -74,7 +74,8 @@ namespace IxraNex.Tests
                          { ""name"": ""B1"", ""i"": ""2"", ""j"": ""3"", ""section"": ""IPE300"" }],
               ""patterns"": [{ ""name"": ""Q"", ""type"": 3 }],
               ""cases"": [{ ""name"": ""Q"", ""loads"": [{ ""pattern"": ""Q"", ""sf"": 1 }] }],
-              ""jointLoads"": [{ ""joint"": ""3"", ""pattern"": ""Q"", ""values"": [10, 0, -20, 0, 0, 0] }] } }";
+              ""jointLoads"": [{ ""joint"": ""3"", ""pattern"": ""Q"", ""values"": [10, 0, -20, 0, 0, 0] }],
+              ""pointLoads"": [{ ""frame"": ""B1"", ""pattern"": ""Q"", ""dir"": 10, ""dist"": 0.5, ""value"": 8 }] } }";
 
         public static string Patch(string title, string ops) => @"{""patch"": {""title"": """ + title + @""", ""ops"": [" + ops + "]}}";
 

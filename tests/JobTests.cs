@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Torbelio.Sap2000;
 using Xunit;
 
@@ -84,6 +86,8 @@ namespace IxraNex.Tests
             Assert.Equal(3, (int)built["counts"]["joints"]);
             Assert.Equal(2, (int)built["counts"]["frames"]);
             Assert.EndsWith("portal.sdb", (string)built["saved"]);
+            var saved = JObject.Parse(File.ReadAllText((string)built["saved"]));
+            Assert.Equal(2.5, (double)saved["PointLoads"].Single()["Start"]);
             Assert.Equal((int)built["undo"], _bridge.Undo.Steps.Single().Id);
         }
 

@@ -361,7 +361,7 @@ namespace Torbelio.Sap2000
         /// Assign a concentrated frame load (kN) in its global direction at a relative distance.
         public void PointLoad(SapFramePoint load)
         {
-            Ok(_sap.FrameObjSetLoadPoint(load.Frame, load.Pattern, 1 /*Force*/, load.Dir, load.Dist, load.Value, "GLOBAL", false, false), $"SetLoadPoint {load.Frame}/{load.Pattern}");
+            Ok(_sap.FrameObjSetLoadPoint(load.Frame, load.Pattern, 1 /*Force*/, load.Dir, load.Dist, load.Value, "GLOBAL", true, false), $"SetLoadPoint {load.Frame}/{load.Pattern}");
         }
 
         // ─────────────────────────────────────────────────────────────────────────────────────────── run / compare

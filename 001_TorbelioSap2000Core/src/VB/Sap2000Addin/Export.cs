@@ -225,7 +225,7 @@ public sealed class SapFramePoint
     public string Frame { get; set; }
     public string Pattern { get; set; }
     public int Dir { get; set; }
-    public double Dist { get; set; }             // from I: relative or absolute
+    public double Dist { get; set; }             // from I, relative to the length
     public double Length { get; set; }           // the frame's own length
     public double Value { get; set; }
 }
