@@ -60,8 +60,8 @@ namespace IxraNex.Tests
         }
 
         /// <summary>
-        /// Three joints and two frames, a joint load and a point load halfway along the beam, saved into the temporary folder so that undo never needs the
-        /// user's documents.
+        /// Three joints and two frames, a joint load and a point load halfway along the beam, saved into the temporary
+        /// folder so that undo never needs the user's documents.
         /// </summary>
         public string Portal(string title = "Portal", bool confirm = true) => @"{""confirm"": " + (confirm ? "true" : "false")
             + @", ""run"": true, ""savePath"": " + Newtonsoft.Json.JsonConvert.ToString(Path.Combine(Folder, "portal.sdb")) + @",
