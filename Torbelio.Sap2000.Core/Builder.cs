@@ -65,7 +65,7 @@ namespace Torbelio.Sap2000
         {
             // Release a lock the session may hold on the model; a no-op if it is already free.
             Soft(() => _sap.SetModelIsLocked(false),                  "SetModelIsLocked(false)");
-            Ok(_sap.InitializeNewModel((int)Units), "InitializeNewModel");
+            Ok(_sap.InitializeNewModel(Units), "InitializeNewModel");
             Ok(_sap.FileNewBlank(), "File.NewBlank");
             Ok(_sap.SetPresentUnits(Units), "SetPresentUnits");
             var dof = model.ActiveDof != null && model.ActiveDof.Length == 6 ? model.ActiveDof

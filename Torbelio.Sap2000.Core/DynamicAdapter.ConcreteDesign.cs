@@ -24,7 +24,7 @@ namespace Torbelio.Sap2000
             string[] error = Array.Empty<string>();
             string[] warning = Array.Empty<string>();
 
-            var code = (int)Code(_m.DesignConcrete.GetSummaryResultsBeam(
+            int code = Code(_m.DesignConcrete.GetSummaryResultsBeam(
                 group, ref numberItems, ref frame, ref location, ref topCombo, ref topArea, ref botCombo,
                 ref botArea, ref vMajorCombo, ref vMajorArea, ref tlCombo, ref tlArea, ref ttCombo, ref ttArea,
                 ref error, ref warning, 1));
@@ -64,7 +64,7 @@ namespace Torbelio.Sap2000
             string[] error = Array.Empty<string>();
             string[] warning = Array.Empty<string>();
 
-            var code = (int)Code(_m.DesignConcrete.GetSummaryResultsColumn(
+            int code = Code(_m.DesignConcrete.GetSummaryResultsColumn(
                 group, ref numberItems, ref frame, ref option, ref location, ref pmmCombo, ref pmmArea, ref pmmRatio,
                 ref vMajorCombo, ref avMajor, ref vMinorCombo, ref avMinor, ref error, ref warning, 1));
 
@@ -91,7 +91,7 @@ namespace Torbelio.Sap2000
             // Declare output variables
             var values = new double[8];
      
-            var code = (int)Code(_m.FrameObj.GetModifiers(name, ref values));
+            int code = Code(_m.FrameObj.GetModifiers(name, ref values));
             
             return new SapValues()
             {
@@ -105,7 +105,7 @@ namespace Torbelio.Sap2000
             var numberPoints = points.Length;
             var pointsCopy = (string[])points.Clone();
             string name_temp = "";
-            var code = (int)Code(_m.AreaObj.AddByPoint(numberPoints, ref pointsCopy, ref name_temp, property, name));
+            int code = Code(_m.AreaObj.AddByPoint(numberPoints, ref pointsCopy, ref name_temp, property, name));
             return code;
         }
     }

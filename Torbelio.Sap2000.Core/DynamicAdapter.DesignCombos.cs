@@ -15,27 +15,27 @@ namespace Torbelio.Sap2000
         {
             string[] tmp0 = ((string[])(patterns.Clone()));
             double[] tmp1 = ((double[])(factors.Clone()));
-            return ((int)(Code(_m.SourceMass.SetMassSource(name, elements, masses, loads, isDefault, tmp0.Length, ref tmp0, ref tmp1))));
+            return Code(_m.SourceMass.SetMassSource(name, elements, masses, loads, isDefault, tmp0.Length, ref tmp0, ref tmp1));
         }
 
         public int DesignSteelSetComboStrength(
             string name,
             bool selected)
         {
-            return ((int)(Code(_m.DesignSteel.SetComboStrength(name, selected))));
+            return Code(_m.DesignSteel.SetComboStrength(name, selected));
         }
 
         public int DesignSteelSetComboAutoGenerate(
             bool autoGenerate)
         {
-            return ((int)(Code(_m.DesignSteel.SetComboAutoGenerate(autoGenerate))));
+            return Code(_m.DesignSteel.SetComboAutoGenerate(autoGenerate));
         }
 
         public SapNameList DesignSteelGetComboStrength()
         {
             return Names(() => { int __ret = 0;
                 string[] names = Array.Empty<string>();
-                int tmpRet = ((int)(Code(_m.DesignSteel.GetComboStrength(ref __ret, ref names))));
+                int tmpRet = Code(_m.DesignSteel.GetComboStrength(ref __ret, ref names));
                 return new SapNameList { ReturnCode = tmpRet, Names = (names ?? Array.Empty<string>()) };});
         }
 
@@ -43,13 +43,13 @@ namespace Torbelio.Sap2000
             string name,
             bool selected)
         {
-            return ((int)(Code(_m.DesignConcrete.SetComboStrength(name, selected))));
+            return Code(_m.DesignConcrete.SetComboStrength(name, selected));
         }
 
         public int DesignConcreteSetComboAutoGenerate(
             bool autoGenerate)
         {
-            return ((int)(Code(_m.DesignConcrete.SetComboAutoGenerate(autoGenerate))));
+            return Code(_m.DesignConcrete.SetComboAutoGenerate(autoGenerate));
         }
     }
 }

@@ -9,17 +9,17 @@ namespace Torbelio.Sap2000
         {
             string s = "";
             string m = "";
-            return new SapText{ReturnCode = (int)Code(_m.FrameObj.GetSection(name, ref s, ref m)), Value = s ?? ""};
+            return new SapText{ReturnCode = Code(_m.FrameObj.GetSection(name, ref s, ref m)), Value = s ?? ""};
         }
         public SapNumber LoadPatternsGetLoadType(string name)
         {
             object v = 0;
-            return new SapNumber{ReturnCode = (int)Code(_m.LoadPatterns.GetLoadType(name, ref v)), Value = Number(v)};
+            return new SapNumber{ReturnCode = Code(_m.LoadPatterns.GetLoadType(name, ref v)), Value = Number(v)};
         }
         public SapNumber LoadPatternsGetSelfWtMultiplier(string name)
         {
             double v = 0;
-            return new SapNumber{ReturnCode = (int)Code(_m.LoadPatterns.GetSelfWtMultiplier(name, ref v)), Value = v};
+            return new SapNumber{ReturnCode = Code(_m.LoadPatterns.GetSelfWtMultiplier(name, ref v)), Value = v};
         }
         public SapDistributedLoads FrameObjGetLoadDistributed(string frame)
         {
@@ -35,7 +35,7 @@ namespace Torbelio.Sap2000
             double[] d2=new double[0];
             double[] v1=new double[0];
             double[] v2=new double[0];
-            int rc = (int)Code(_m.FrameObj.GetLoadDistributed(frame, ref n, ref lt, ref pat, ref typ, ref cs, ref dir, ref r1, ref r2, ref d1, ref d2, ref v1, ref v2, 0));
+            int rc = Code(_m.FrameObj.GetLoadDistributed(frame, ref n, ref lt, ref pat, ref typ, ref cs, ref dir, ref r1, ref r2, ref d1, ref d2, ref v1, ref v2, 0));
             return new SapDistributedLoads{ReturnCode = rc, Count = n, Pattern = pat ?? new string[0], Type = typ ?? new int[0], Csys = cs ?? new string[0], Dir = dir ?? new int[0], Rd1 = r1 ?? new double[0], Rd2 = r2 ?? new double[0], Val1 = v1 ?? new double[0], Val2 = v2 ?? new double[0]};
         }
         public SapJointForces PointObjGetLoadForce(string joint)
@@ -51,7 +51,7 @@ namespace Torbelio.Sap2000
             double[] m1=new double[0];
             double[] m2=new double[0];
             double[] m3=new double[0];
-            int rc = (int)Code(_m.PointObj.GetLoadForce(joint, ref n, ref names, ref pat, ref lc, ref cs, ref f1, ref f2, ref f3, ref m1, ref m2, ref m3, 0));
+            int rc = Code(_m.PointObj.GetLoadForce(joint, ref n, ref names, ref pat, ref lc, ref cs, ref f1, ref f2, ref f3, ref m1, ref m2, ref m3, 0));
             return new SapJointForces{ReturnCode = rc, Count = n, Pattern = pat ?? new string[0], Csys = cs ?? new string[0], F1 = f1 ?? new double[0], F2 = f2 ?? new double[0], F3 = f3 ?? new double[0], M1 = m1 ?? new double[0], M2 = m2 ?? new double[0], M3 = m3 ?? new double[0]};
         }
     }

@@ -26,7 +26,7 @@ namespace Torbelio.Sap2000
         }
 
         public int InitializeNewModel(int units)            => Code(_m.InitializeNewModel(units));
-        public int FileNewBlank() => Code(((dynamic)_m.File).NewBlank());
+        public int FileNewBlank() => Code(_m.File.NewBlank());
         public int SetPresentUnits(int units) => Code(_m.SetPresentUnits(units));
 
         public int SetActiveDof(bool[] dof)
@@ -38,12 +38,12 @@ namespace Torbelio.Sap2000
         }
 
         public int DesignSteelSetCode(string code)
-            => Code(((dynamic)_m.DesignSteel).SetCode(code));
+            => Code(_m.DesignSteel.SetCode(code));
 
         public int DesignConcreteSetCode(string code)
-            => Code(((dynamic)_m.DesignConcrete).SetCode(code));
+            => Code(_m.DesignConcrete.SetCode(code));
 
         public int PropMaterialSetMaterial(string name, int type)
-            => Code(((dynamic)_m.PropMaterial).SetMaterial(name, type));
+            => Code(_m.PropMaterial.SetMaterial(name, type));
     }
 }
