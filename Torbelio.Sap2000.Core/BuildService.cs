@@ -35,7 +35,7 @@ namespace Torbelio.Sap2000
             var model = request.Model;
 
             var step = undo?.Begin(sap,
-                $"Sent «{((string.IsNullOrWhiteSpace(model.Title) ? "untitled" : model.Title.Trim()))}» to {HostInfo.Of(sap).Name} — the whole model", openTitle);
+                $"Sent «{(string.IsNullOrWhiteSpace(model.Title) ? "untitled" : model.Title.Trim())}» to {HostInfo.Of(sap).Name} — the whole model", openTitle);
 
             try { builder.Everything(model); }
             catch (Exception e) { undo?.Finish(step, sap, true); throw new BuildFailed($"{e.GetType().Name}: {e.Message}", builder.Problems); }

@@ -7,37 +7,27 @@ namespace Torbelio.Sap2000
     {
         public int FrameObjDeleteLoadPoint(string frame, string pattern)
         {
-            int ret = 0;
-            ret = Code(_m.FrameObj.DeleteLoadPoint(frame, pattern, 0));
-            return ret;
+            return Code(_m.FrameObj.DeleteLoadPoint(frame, pattern, 0));
         }
 
         public int PointObjDeleteLoadForce(string joint, string pattern)
         {
-            int ret = 0;
-            ret = Code(_m.PointObj.DeleteLoadForce(joint, pattern, 0));
-            return ret;
+            return Code(_m.PointObj.DeleteLoadForce(joint, pattern, 0));
         }
 
         public int PointObjDeleteLoadDispl(string joint, string pattern)
         {
-            int ret = 0;
-            ret = Code(_m.PointObj.DeleteLoadDispl(joint, pattern, 0));
-            return ret;
+            return Code(_m.PointObj.DeleteLoadDispl(joint, pattern, 0));
         }
 
         public int LoadCasesDelete(string name)
         {
-            int ret = 0;
-            ret = Code(_m.LoadCases.Delete(name));
-            return ret;
+            return Code(_m.LoadCases.Delete(name));
         }
 
         public int RespComboDelete(string name)
         {
-            int ret = 0;
-            ret = Code(_m.RespCombo.Delete(name));
-            return ret;
+            return Code(_m.RespCombo.Delete(name));
         }
     }
 }

@@ -9,10 +9,9 @@ namespace Torbelio.Sap2000
         {
             return this.Names(() =>
             {
-                var returnValue = 0;
                 var numberNamesLocal = 0;
                 var nameLocal = new string[] { };
-                returnValue = this.Code(_m.DesignConcrete.GetComboStrength(ref numberNamesLocal, ref nameLocal));
+                int returnValue = this.Code(_m.DesignConcrete.GetComboStrength(ref numberNamesLocal, ref nameLocal));
                 return new SapNameList
                 {
                     ReturnCode = returnValue,
@@ -25,10 +24,9 @@ namespace Torbelio.Sap2000
         {
             return this.Names(() =>
             {
-                var returnValue = 0;
                 var numberNamesLocal = 0;
                 var nameLocal = new string[] { };
-                returnValue = this.Code(_m.ConstraintDef.GetSpecialRigidDiaphragmList(ref numberNamesLocal, ref nameLocal));
+                int returnValue = this.Code(_m.ConstraintDef.GetSpecialRigidDiaphragmList(ref numberNamesLocal, ref nameLocal));
                 return new SapNameList
                 {
                     ReturnCode = returnValue,
@@ -39,7 +37,6 @@ namespace Torbelio.Sap2000
         
         public SapModalRatios ResultsModalParticipatingMassRatios()
         {
-            var returnValue = 0;
             var numberResultsLocal = 0;
             var loadCaseLocal = new string[] { };
             var stepTypeLocal = new string[] { };
@@ -57,7 +54,7 @@ namespace Torbelio.Sap2000
             var sumRXLocal = new double[] { };
             var sumRYLocal = new double[] { };
             var sumRZLocal = new double[] { };
-            returnValue = this.Code(_m.Results.ModalParticipatingMassRatios(ref numberResultsLocal, ref loadCaseLocal, ref stepTypeLocal, ref stepNumLocal, ref periodLocal, ref uXLocal, ref uYLocal, ref uZLocal, ref sumUXLocal, ref sumUYLocal, ref sumUZLocal, ref rXLocal, ref rYLocal, ref rZLocal, ref sumRXLocal, ref sumRYLocal, ref sumRZLocal));
+            int returnValue = this.Code(_m.Results.ModalParticipatingMassRatios(ref numberResultsLocal, ref loadCaseLocal, ref stepTypeLocal, ref stepNumLocal, ref periodLocal, ref uXLocal, ref uYLocal, ref uZLocal, ref sumUXLocal, ref sumUYLocal, ref sumUZLocal, ref rXLocal, ref rYLocal, ref rZLocal, ref sumRXLocal, ref sumRYLocal, ref sumRZLocal));
             return new SapModalRatios
             {
                 ReturnCode = returnValue,
