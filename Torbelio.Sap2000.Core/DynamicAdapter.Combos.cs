@@ -11,11 +11,11 @@ namespace Torbelio.Sap2000
         public int StaticNonlinearSetLoads(string name, string[] patterns, double[] scaleFactors)
         {
             var n = patterns.Length;
-            var dummy = new string[n];
-            for (int i = 0; i < n; i++) dummy[i] = "Load";
-            var pats = (string[])patterns.Clone();
-            var sf = (double[])scaleFactors.Clone();
-            return Code(_m.LoadCases.StaticNonlinear.SetLoads(name, n, ref dummy, ref pats, ref sf));
+            var loadTypes = new string[n];
+            for (int i = 0; i < n; i++) loadTypes[i] = "Load";
+            var patternsCopy = (string[])patterns.Clone();
+            var scaleFactorsCopy = (double[])scaleFactors.Clone();
+            return Code(_m.LoadCases.StaticNonlinear.SetLoads(name, n, ref loadTypes, ref patternsCopy, ref scaleFactorsCopy));
         }
 
         /// <summary>Sets the initial case for a linear static load case.</summary>
@@ -33,15 +33,14 @@ namespace Torbelio.Sap2000
         /// <summary>Defines a case-list term for a response combination.</summary>
         public int RespComboSetCaseList(string name, int termType, string termName, double scaleFactor)
         {
-            int t = termType;
-            return Code(_m.RespCombo.SetCaseList(name, ref t, termName, scaleFactor));
+            return Code(_m.RespCombo.SetCaseList(name, ref termType, termName, scaleFactor));
         }
 
         /// <summary>Applies a force load to a point object.</summary>
         public int PointObjSetLoadForce(string joint, string pattern, double[] values, bool replace, string csys)
         {
-            var v = (double[])values.Clone();
-            return Code(_m.PointObj.SetLoadForce(joint, pattern, ref v, replace, csys));
+            var valuesCopy = (double[])values.Clone();
+            return Code(_m.PointObj.SetLoadForce(joint, pattern, ref valuesCopy, replace, csys));
         }
     }
 }

@@ -104,9 +104,8 @@ namespace Torbelio.Sap2000
         {
             var numberPoints = points.Length;
             var pointsCopy = (string[])points.Clone();
-            string name_temp = "";
-            int code = Code(_m.AreaObj.AddByPoint(numberPoints, ref pointsCopy, ref name_temp, property, name));
-            return code;
+            string actualName = "";
+            return Code(_m.AreaObj.AddByPoint(numberPoints, ref pointsCopy, ref actualName, property, name));
         }
     }
 }

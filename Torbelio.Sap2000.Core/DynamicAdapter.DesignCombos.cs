@@ -13,9 +13,9 @@ namespace Torbelio.Sap2000
             string[] patterns,
             double[] factors)
         {
-            string[] tmp0 = ((string[])(patterns.Clone()));
-            double[] tmp1 = ((double[])(factors.Clone()));
-            return Code(_m.SourceMass.SetMassSource(name, elements, masses, loads, isDefault, tmp0.Length, ref tmp0, ref tmp1));
+            string[] patternsCopy = (string[])patterns.Clone();
+            double[] factorsCopy = (double[])factors.Clone();
+            return Code(_m.SourceMass.SetMassSource(name, elements, masses, loads, isDefault, patternsCopy.Length, ref patternsCopy, ref factorsCopy));
         }
 
         public int DesignSteelSetComboStrength(
@@ -33,10 +33,10 @@ namespace Torbelio.Sap2000
 
         public SapNameList DesignSteelGetComboStrength()
         {
-            return Names(() => { int __ret = 0;
+            return Names(() => { int count = 0;
                 string[] names = Array.Empty<string>();
-                int tmpRet = Code(_m.DesignSteel.GetComboStrength(ref __ret, ref names));
-                return new SapNameList { ReturnCode = tmpRet, Names = (names ?? Array.Empty<string>()) };});
+                int ret = Code(_m.DesignSteel.GetComboStrength(ref count, ref names));
+                return new SapNameList { ReturnCode = ret, Names = names ?? Array.Empty<string>() };});
         }
 
         public int DesignConcreteSetComboStrength(

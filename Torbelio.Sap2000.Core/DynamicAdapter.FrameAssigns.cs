@@ -17,8 +17,8 @@ namespace Torbelio.Sap2000
 
         public int FrameObjSetModifiers(string name, double[] modifiers)
         {
-            double[] temp = (double[])modifiers.Clone();
-            return Code(_m.FrameObj.SetModifiers(name, ref temp));
+            double[] modifiersCopy = (double[])modifiers.Clone();
+            return Code(_m.FrameObj.SetModifiers(name, ref modifiersCopy));
         }
 
         public int LoadPatternsAdd(string name, int type, double selfWeight, bool addAnalysisCase)

@@ -24,7 +24,7 @@ namespace Torbelio.Sap2000
         public SapDistributedLoads FrameObjGetLoadDistributed(string frame)
         {
             int n = 0;
-            string[] lt=new string[0];
+            string[] frames=new string[0];
             string[] pat=new string[0];
             int[] typ=new int[0];
             string[] cs=new string[0];
@@ -35,7 +35,7 @@ namespace Torbelio.Sap2000
             double[] d2=new double[0];
             double[] v1=new double[0];
             double[] v2=new double[0];
-            int rc = Code(_m.FrameObj.GetLoadDistributed(frame, ref n, ref lt, ref pat, ref typ, ref cs, ref dir, ref r1, ref r2, ref d1, ref d2, ref v1, ref v2, 0));
+            int rc = Code(_m.FrameObj.GetLoadDistributed(frame, ref n, ref frames, ref pat, ref typ, ref cs, ref dir, ref r1, ref r2, ref d1, ref d2, ref v1, ref v2, 0));
             return new SapDistributedLoads{ReturnCode = rc, Count = n, Pattern = pat ?? new string[0], Type = typ ?? new int[0], Csys = cs ?? new string[0], Dir = dir ?? new int[0], Rd1 = r1 ?? new double[0], Rd2 = r2 ?? new double[0], Val1 = v1 ?? new double[0], Val2 = v2 ?? new double[0]};
         }
         public SapJointForces PointObjGetLoadForce(string joint)

@@ -6,8 +6,8 @@ namespace Torbelio.Sap2000
     {
         public int PointObjSetLoadDispl(string joint, string pattern, double[] values, bool replace, string csys)
         {
-            double[] vals = (double[])values.Clone();
-            return Code(_m.PointObj.SetLoadDispl(joint, pattern, ref vals, replace, csys));
+            double[] valuesCopy = (double[])values.Clone();
+            return Code(_m.PointObj.SetLoadDispl(joint, pattern, ref valuesCopy, replace, csys));
         }
 
         public int FrameObjSetLoadDistributed(string frame, string pattern, int type, int dir,

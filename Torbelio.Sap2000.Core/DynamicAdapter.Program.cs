@@ -12,9 +12,9 @@ namespace Torbelio.Sap2000
         public JointReact ResultsJointReact(string joint)
         {
             int n = 0;
-            string[] objM = Array.Empty<string>();
-            string[] step = Array.Empty<string>();
-            string[] caseType = Array.Empty<string>();
+            string[] obj = Array.Empty<string>();
+            string[] elm = Array.Empty<string>();
+            string[] loadCase = Array.Empty<string>();
 
             string[] stepType = Array.Empty<string>();
             double[] stepNum = Array.Empty<double>();
@@ -31,7 +31,7 @@ namespace Torbelio.Sap2000
                 joint,
                 0, // ItemTypeElm.ObjectElm
                 ref n,
-                ref objM, ref step, ref caseType,
+                ref obj, ref elm, ref loadCase,
                 ref stepType, ref stepNum,
                 ref f1, ref f2, ref f3,
                 ref m1, ref m2, ref m3));

@@ -16,14 +16,14 @@ namespace Torbelio.Sap2000
         {
             int n = patterns.Length;
             string[] loadTypes = new string[n];
-            for (int I = 0; I < n; I++) loadTypes[I] = "Load";
+            for (int i = 0; i < n; i++) loadTypes[i] = "Load";
 
             // These are passed as ref parameters so create local variables
-            string[] tmpPatterns = (string[])patterns.Clone();
-            double[] tmpScaleFactors = (double[])scaleFactors.Clone();
+            string[] patternsCopy = (string[])patterns.Clone();
+            double[] scaleFactorsCopy = (double[])scaleFactors.Clone();
 
             return Code(this._m.LoadCases.StaticLinear.SetLoads(
-                name, n, ref loadTypes, ref tmpPatterns, ref tmpScaleFactors));
+                name, n, ref loadTypes, ref patternsCopy, ref scaleFactorsCopy));
         }
 
         public int StaticNonlinearSetCase(string name)

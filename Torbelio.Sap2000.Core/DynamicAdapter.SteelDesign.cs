@@ -17,15 +17,15 @@ namespace Torbelio.Sap2000
             string[] error = new string[0];
             string[] warning = new string[0];
             double[] ratio = new double[0];
-            double[] ratiotype = new double[0];
-            int[] status = new int[0];
+            double[] location = new double[0];
+            int[] ratioType = new int[0];
 
             int r = Code(_m.DesignSteel.GetSummaryResults(group,
                                                           ref n,
                                                           ref frame,
                                                           ref ratio,
-                                                          ref status,
-                                                          ref ratiotype,
+                                                          ref ratioType,
+                                                          ref location,
                                                           ref combo,
                                                           ref error,
                                                           ref warning,
@@ -36,7 +36,7 @@ namespace Torbelio.Sap2000
                 ReturnCode = r,
                 Frame = frame ?? new string[0],
                 Ratio = ratio ?? new double[0],
-                RatioType = status ?? new int[0],
+                RatioType = ratioType ?? new int[0],
                 Combo = combo ?? new string[0],
                 Error = error ?? new string[0],
                 Warning = warning ?? new string[0]

@@ -33,8 +33,8 @@ namespace Torbelio.Sap2000
         {
             // Copy before the late-bound call so the by-ref argument cannot
             // change the caller's array.
-            bool[] dof2 = (bool[])dof.Clone();
-            return Code(_m.Analyze.SetActiveDOF(ref dof2));
+            bool[] dofCopy = (bool[])dof.Clone();
+            return Code(_m.Analyze.SetActiveDOF(ref dofCopy));
         }
 
         public int DesignSteelSetCode(string code)

@@ -319,8 +319,8 @@ namespace Torbelio.Sap2000 {
                     // the model as it stands.
                     var names=op.StoryNames; var heights=op.StoryHeights;
                     if(names==null||heights==null||names.Length==0||names.Length!=heights.Length) { Missing(op.Kind,"storyNames and storyHeights of one length"); break; }
-                    double basePlan=op.BaseElevation??(etabs.ReadStories()?.Base??0);
-                    int storyCode=etabs.SetStories(basePlan,names,heights);
+                    double baseElevation=op.BaseElevation??(etabs.ReadStories()?.Base??0);
+                    int storyCode=etabs.SetStories(baseElevation,names,heights);
                     _builder.Ok(storyCode,string.IsNullOrEmpty(etabs.StoryProblem)?"Story.SetStories_2":"Stories: "+etabs.StoryProblem);
                     break;
                 case "area.property.set":
@@ -387,8 +387,8 @@ namespace Torbelio.Sap2000 {
             _builder.Soft(()=>autoGenerate(false),design+".SetComboAutoGenerate(false)");
             SapNameList before=null;
             try { before=selected(); } catch { before=null; }
-            var cover=new HashSet<string>(names,StringComparer.Ordinal);
-            foreach(var name in before?.Names??new string[0]) if(!string.IsNullOrEmpty(name)&&!cover.Contains(name)) { var untied=name; _builder.Soft(()=>select(untied,false),design+".SetComboStrength "+untied+" off"); }
+            var named=new HashSet<string>(names,StringComparer.Ordinal);
+            foreach(var name in before?.Names??new string[0]) if(!string.IsNullOrEmpty(name)&&!named.Contains(name)) { var untied=name; _builder.Soft(()=>select(untied,false),design+".SetComboStrength "+untied+" off"); }
             int refused=0;
             foreach(var name in names) if(_builder.Ok(select(name,true),design+".SetComboStrength "+name)!=0) refused++;
             if(refused>0) _builder.Soft(()=>autoGenerate(true),design+".SetComboAutoGenerate(true)");

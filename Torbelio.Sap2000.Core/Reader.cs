@@ -215,9 +215,9 @@ public static class Reader
     {
         try
         {
-            var code = sap.AutoSeismicGetUserCoefficient(pattern);
-            if(code == null || code.ReturnCode != 0) return null;
-            return new SnapSeismic { Dir = code.Dir, Ecc = code.Ecc, C = code.C, K = code.K };
+            var coefficient = sap.AutoSeismicGetUserCoefficient(pattern);
+            if(coefficient == null || coefficient.ReturnCode != 0) return null;
+            return new SnapSeismic { Dir = coefficient.Dir, Ecc = coefficient.Ecc, C = coefficient.C, K = coefficient.K };
         }
         catch { return null; }
     }
