@@ -522,7 +522,7 @@ namespace IxraNex
             if (_strip != null) _strip.Visible = folded;
             if (_dock == null) return;
             Padding = new Padding(folded ? 0 : Grip, 0, 0, 0);
-            MinimumSize = folded ? Size.Empty : new Size(340, 0);
+            MinimumSize = folded ? Size.Empty : new Size(SideDock.MinWidth, 0);
         }
 
         // ------------------------------------------------------------------
@@ -562,7 +562,7 @@ namespace IxraNex
         private async System.Threading.Tasks.Task PairTheChatTab()
         {
             var itself = new Uri(ChatUrl()).GetLeftPart(UriPartial.Authority);
-            var portSetting = _server.Port == 8787
+            var portSetting = _server.Port == Settings.DefaultPort
                 ? "    localStorage.removeItem('torbelio.sap2000.bridge-port');" + "\n"
                 : "    localStorage.setItem('torbelio.sap2000.bridge-port', "
                     + Json(_server.Port.ToString(System.Globalization.CultureInfo.InvariantCulture)) + ");" + "\n";

@@ -272,7 +272,7 @@ namespace Torbelio.Sap2000
             if ( verdict == OriginVerdict.Refused )
             {
                 OriginRefused?.Invoke( origin );
-                return Json( 403, new Refusal( "origin", $"This website is not in the allowed list. Open the Torbelio Link window in {Host.Name} and add {origin}." ), null );
+                return Json( 403, new Refusal( Refusal.Origin, $"This website is not in the allowed list. Open the Torbelio Link window in {Host.Name} and add {origin}." ), null );
             }
             string cors = verdict == OriginVerdict.Allowed ? origin : null;
 
@@ -298,7 +298,7 @@ namespace Torbelio.Sap2000
                     case "/model": return Model( request, cors );
                     case "/tables": return TableList( request, Query( query, "q" ), cors );
                     case "/structure": return Structure( request, Query( query, "design" ) != "0", cors );
-                    default: return Json( 404, new Refusal( "not-found", "No such address." ), cors );
+                    default: return Json( 404, new Refusal( Refusal.NotFound, "No such address." ), cors );
                 }
             }
 
@@ -307,7 +307,7 @@ namespace Torbelio.Sap2000
             if ( request.Method == "POST" && request.Path == "/analyze" ) return Analyze( request, cors );
             if ( request.Method == "POST" && request.Path == "/table" ) return Table( request, cors );
 
-            return Json( 404, new Refusal( "not-found", "No such address." ), cors );
+            return Json( 404, new Refusal( Refusal.NotFound, "No such address." ), cors );
         }
 
         /// <summary>One value from a query string, by name. Takes what follows the first '=' whole,
@@ -325,11 +325,11 @@ namespace Torbelio.Sap2000
         }
 
         private Reply WrongCode( string cors ) => Json( 403, new Refusal(
-            "pairing-code",
+            Refusal.PairingCode,
             $"Wrong pairing code, or none sent. The code is shown in the Torbelio Link window inside {Host.Name}." ), cors );
 
         private Reply NotConnected( string cors ) => Json( 503, new Refusal(
-            "sap2000",
+            Refusal.Sap2000,
             $"The plugin is listening but is not connected to {Host.Name}." ), cors );
 
         /// <summary>Reads one table off the database.</summary>
@@ -344,42 +344,42 @@ namespace Torbelio.Sap2000
                 tq = Wire.Read<TableRequest>( request.Body );
                 if ( string.IsNullOrWhiteSpace( tq?.Key ) ) throw new Exception( "no table key in the body" );
             }
-            catch ( Exception ex ) { return Json( 400, new Refusal( "body", ex.Message ), cors ); }
+            catch ( Exception ex ) { return Json( 400, new Refusal( Refusal.Body, ex.Message ), cors ); }
 
-            if ( OnTable == null ) return Json( 404, new Refusal( "not-found", $"{Host.Name} has no database tables this plugin can read." ), cors );
+            if ( OnTable == null ) return Json( 404, new Refusal( Refusal.NotFound, $"{Host.Name} has no database tables this plugin can read." ), cors );
             try
             {
                 var reply = OnTable( tq );
                 Note?.Invoke( $"read the table «{tq.Key}» - {reply?.Total ?? 0} rows" );
                 return Json( 200, reply, cors );
             }
-            catch ( SapBusy ex ) { return Json( 409, new Refusal( "read", ex.Message ), cors ); }
-            catch ( Exception ex ) { return Json( 500, new Refusal( "read", $"{ex.GetType().Name}: {ex.Message}" ), cors ); }
+            catch ( SapBusy ex ) { return Json( 409, new Refusal( Refusal.Read, ex.Message ), cors ); }
+            catch ( Exception ex ) { return Json( 500, new Refusal( Refusal.Read, $"{ex.GetType().Name}: {ex.Message}" ), cors ); }
         }
 
         /// <summary>Lists the tables the engine offers.</summary>
         private Reply TableList( Request request, string filter, string cors )
         {
             if ( !Security.SameToken( request.Header( "X-Torbelio-Token" ), _settings.Token ) ) return WrongCode( cors );
-            if ( OnTables == null ) return Json( 404, new Refusal( "not-found", $"{Host.Name} has no database tables this plugin can read." ), cors );
+            if ( OnTables == null ) return Json( 404, new Refusal( Refusal.NotFound, $"{Host.Name} has no database tables this plugin can read." ), cors );
             try { return Json( 200, OnTables( filter ), cors ); }
-            catch ( SapBusy ex ) { return Json( 409, new Refusal( "read", ex.Message ), cors ); }
-            catch ( Exception ex ) { return Json( 500, new Refusal( "read", $"{ex.GetType().Name}: {ex.Message}" ), cors ); }
+            catch ( SapBusy ex ) { return Json( 409, new Refusal( Refusal.Read, ex.Message ), cors ); }
+            catch ( Exception ex ) { return Json( 500, new Refusal( Refusal.Read, $"{ex.GetType().Name}: {ex.Message}" ), cors ); }
         }
 
         private Reply Structure( Request request, bool design, string cors )
         {
             if ( !Security.SameToken( request.Header( "X-Torbelio-Token" ), _settings.Token ) ) return WrongCode( cors );
             if ( OnStructure == null )
-                return Json( 404, new Refusal( "not-found", $"{Host.Name} cannot hand its structure to Revit this way; only ETABS can." ), cors );
+                return Json( 404, new Refusal( Refusal.NotFound, $"{Host.Name} cannot hand its structure to Revit this way; only ETABS can." ), cors );
             try
             {
                 var pkg = OnStructure( design );
                 Note?.Invoke( "handed the structure to Revit" + ( design ? ", with the concrete design" : "" ) );
                 return Json( 200, pkg, cors );
             }
-            catch ( SapBusy ex ) { return Json( 409, new Refusal( "read", ex.Message ), cors ); }
-            catch ( Exception ex ) { return Json( 500, new Refusal( "read", $"{ex.GetType().Name}: {ex.Message}" ), cors ); }
+            catch ( SapBusy ex ) { return Json( 409, new Refusal( Refusal.Read, ex.Message ), cors ); }
+            catch ( Exception ex ) { return Json( 500, new Refusal( Refusal.Read, $"{ex.GetType().Name}: {ex.Message}" ), cors ); }
         }
 
         private Reply HealthReply( string cors )
@@ -403,7 +403,7 @@ namespace Torbelio.Sap2000
                 Note?.Invoke( $"read the open model - {snapshot.JointCount} joints, {snapshot.FrameCount} members" );
                 return Json( 200, snapshot, cors );
             }
-            catch ( Exception ex ) { return Json( 500, new Refusal( "read", $"{ex.GetType().Name}: {ex.Message}" ), cors ); }
+            catch ( Exception ex ) { return Json( 500, new Refusal( Refusal.Read, $"{ex.GetType().Name}: {ex.Message}" ), cors ); }
         }
 
         private Reply Build( Request request, string cors )
@@ -418,10 +418,10 @@ namespace Torbelio.Sap2000
                 body = Wire.Read<BuildRequest>( request.Body );
                 if ( body?.Model == null ) throw new Exception( "no model in the body" );
             }
-            catch ( Exception ex ) { return Json( 400, new Refusal( "body", ex.Message ), cors ); }
+            catch ( Exception ex ) { return Json( 400, new Refusal( Refusal.Body, ex.Message ), cors ); }
 
             if ( !body.Confirm )
-                return Json( 409, new Refusal( "confirm", $"Building replaces the model open in {Host.Name}, and the request did not carry a confirmation." ), cors );
+                return Json( 409, new Refusal( Refusal.Confirm, $"Building replaces the model open in {Host.Name}, and the request did not carry a confirmation." ), cors );
             if ( OnBuild == null ) return NotConnected( cors );
 
             Note?.Invoke( $"building {body.Model.Title ?? "untitled"} - {body.Model.Joints?.Count ?? 0} joints, {body.Model.Frames?.Count ?? 0} frames" );
@@ -429,9 +429,9 @@ namespace Torbelio.Sap2000
             {
                 return Json( 200, OnBuild( body ), cors );
             }
-            catch ( SapBusy ex ) { return Json( 409, new Refusal( "build", ex.Message ), cors ); }
-            catch ( BuildFailed ex ) { return Json( 500, new Refusal( "build", ex.Message ) { Problems = ex.Problems }, cors ); }
-            catch ( Exception ex ) { return Json( 500, new Refusal( "build", $"{ex.GetType().Name}: {ex.Message}" ), cors ); }
+            catch ( SapBusy ex ) { return Json( 409, new Refusal( Refusal.Build, ex.Message ), cors ); }
+            catch ( BuildFailed ex ) { return Json( 500, new Refusal( Refusal.Build, ex.Message ) { Problems = ex.Problems }, cors ); }
+            catch ( Exception ex ) { return Json( 500, new Refusal( Refusal.Build, $"{ex.GetType().Name}: {ex.Message}" ), cors ); }
         }
 
         private Reply Update( Request request, string cors )
@@ -446,11 +446,11 @@ namespace Torbelio.Sap2000
                 body = Wire.Read<UpdateRequest>( request.Body );
                 if ( body?.Patch == null ) throw new Exception( "no patch in the body" );
             }
-            catch ( Exception ex ) { return Json( 400, new Refusal( "body", ex.Message ), cors ); }
+            catch ( Exception ex ) { return Json( 400, new Refusal( Refusal.Body, ex.Message ), cors ); }
 
             // Asked before the connection check, and not a confirm flag.
             if ( LivePaused?.Invoke() == true )
-                return Json( 409, new Refusal( "confirm", $"Live changes are paused in the Torbelio Link window inside {Host.Name}. Untick «Pause live changes» there to let them through." ), cors );
+                return Json( 409, new Refusal( Refusal.Confirm, $"Live changes are paused in the Torbelio Link window inside {Host.Name}. Untick «Pause live changes» there to let them through." ), cors );
             if ( OnUpdate == null ) return NotConnected( cors );
 
             Note?.Invoke( $"changing {body.Patch.Title ?? "untitled"} - {body.Patch.Ops?.Count ?? 0} changes" );
@@ -458,10 +458,10 @@ namespace Torbelio.Sap2000
             {
                 return Json( 200, OnUpdate( body ), cors );
             }
-            catch ( SapBusy ex ) { return Json( 409, new Refusal( "patch", ex.Message ), cors ); }
-            catch ( PatchRefused ex ) { return Json( 409, new Refusal( "patch", ex.Message ), cors ); }
-            catch ( PatchFailed ex ) { return Json( 500, new Refusal( "patch", ex.Message ) { Problems = ex.Problems }, cors ); }
-            catch ( Exception ex ) { return Json( 500, new Refusal( "patch", $"{ex.GetType().Name}: {ex.Message}" ), cors ); }
+            catch ( SapBusy ex ) { return Json( 409, new Refusal( Refusal.Patch, ex.Message ), cors ); }
+            catch ( PatchRefused ex ) { return Json( 409, new Refusal( Refusal.Patch, ex.Message ), cors ); }
+            catch ( PatchFailed ex ) { return Json( 500, new Refusal( Refusal.Patch, ex.Message ) { Problems = ex.Problems }, cors ); }
+            catch ( Exception ex ) { return Json( 500, new Refusal( Refusal.Patch, $"{ex.GetType().Name}: {ex.Message}" ), cors ); }
         }
 
         private Reply Analyze( Request request, string cors )
@@ -476,7 +476,7 @@ namespace Torbelio.Sap2000
                     ? new AnalyzeRequest()
                     : Wire.Read<AnalyzeRequest>( request.Body ) ?? new AnalyzeRequest();
             }
-            catch ( Exception ex ) { return Json( 400, new Refusal( "body", ex.Message ), cors ); }
+            catch ( Exception ex ) { return Json( 400, new Refusal( Refusal.Body, ex.Message ), cors ); }
             if ( OnAnalyze == null ) return NotConnected( cors );
 
             Note?.Invoke( body.Design ? "analysing and designing the open model" : "analysing the open model" );
@@ -486,8 +486,8 @@ namespace Torbelio.Sap2000
                 Note?.Invoke( $"analysis read back - {results.Frames.Count} member results in {results.Elapsed} s" );
                 return Json( 200, results, cors );
             }
-            catch ( SapBusy ex ) { return Json( 409, new Refusal( "read", ex.Message ), cors ); }
-            catch ( Exception ex ) { return Json( 500, new Refusal( "read", $"{ex.GetType().Name}: {ex.Message}" ), cors ); }
+            catch ( SapBusy ex ) { return Json( 409, new Refusal( Refusal.Read, ex.Message ), cors ); }
+            catch ( Exception ex ) { return Json( 500, new Refusal( Refusal.Read, $"{ex.GetType().Name}: {ex.Message}" ), cors ); }
         }
 
         private Reply Home( string cors )

@@ -5,8 +5,8 @@ public sealed partial class DynamicAdapter : ISapAdapter {
   private SapJointRows JointRows(bool displacement, string group) {
     int count = 0; string[] obj = new string[0], elm = new string[0], lc = new string[0], sta = new string[0];
     double[] step = new double[0], f1 = new double[0], f2 = new double[0], f3 = new double[0], m1 = new double[0], m2 = new double[0], m3 = new double[0];
-    int code = displacement ? Code(_m.Results.JointDispl(group, 2, ref count, ref obj, ref elm, ref lc, ref sta, ref step, ref f1, ref f2, ref f3, ref m1, ref m2, ref m3))
-                                : Code(_m.Results.JointReact(group, 2, ref count, ref obj, ref elm, ref lc, ref sta, ref step, ref f1, ref f2, ref f3, ref m1, ref m2, ref m3));
+    int code = displacement ? Code(_m.Results.JointDispl(group, GroupElm, ref count, ref obj, ref elm, ref lc, ref sta, ref step, ref f1, ref f2, ref f3, ref m1, ref m2, ref m3))
+                                : Code(_m.Results.JointReact(group, GroupElm, ref count, ref obj, ref elm, ref lc, ref sta, ref step, ref f1, ref f2, ref f3, ref m1, ref m2, ref m3));
     SapJointRows r = new SapJointRows() { ReturnCode = code, Count = count, Obj = obj ?? new string[0], Case = lc ?? new string[0] };
     r.Values = Rows(count, f1, f2, f3, m1, m2, m3);
     return r;

@@ -19,7 +19,7 @@ namespace Torbelio.Sap2000
             var objs = new string[0]; var elm = new string[0]; var cases = new string[0]; var objSta = new double[0]; var elmSta = new double[0]; var stepType = new string[0]; var step = new double[0];
             var p = new double[0]; var v2 = new double[0]; var v3 = new double[0]; var t = new double[0]; var m2 = new double[0]; var m3 = new double[0];
             int num = 0;
-            int code = Code(_m.Results.FrameForce(group, 2, ref num, ref objs, ref objSta, ref elm, ref elmSta, ref cases, ref stepType, ref step, ref p, ref v2, ref v3, ref t, ref m2, ref m3));
+            int code = Code(_m.Results.FrameForce(group, GroupElm, ref num, ref objs, ref objSta, ref elm, ref elmSta, ref cases, ref stepType, ref step, ref p, ref v2, ref v3, ref t, ref m2, ref m3));
             return new SapFrameForces { ReturnCode = code, Count = num, Obj = objs ?? new string[0], Case = cases ?? new string[0], P = p ?? new double[0], V2 = v2 ?? new double[0], V3 = v3 ?? new double[0], T = t ?? new double[0], M2 = m2 ?? new double[0], M3 = m3 ?? new double[0] };
         }
 
