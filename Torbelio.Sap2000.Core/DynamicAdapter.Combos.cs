@@ -1,10 +1,5 @@
 namespace Torbelio.Sap2000
 {
-    /// <summary>
-    /// An <see cref="ISapAdapter"/> that uses C#'s <c>dynamic</c> keyword to access
-    /// the SAP2000 API at runtime. Method calls on the underlying COM object are
-    /// dispatched through the dynamic language runtime (DLR).
-    /// </summary>
     public sealed partial class DynamicAdapter : ISapAdapter
     {
         /// <summary>Sets the load patterns and scale factors of a nonlinear static load case.</summary>

@@ -1,8 +1,5 @@
 namespace Torbelio.Sap2000
 {
-    /// <summary>
-    /// Adapter that forwards calls to a dynamically bound model object.
-    /// </summary>
     public sealed partial class DynamicAdapter : ISapAdapter
     {
         public int FrameObjDeleteLoadPoint(string frame, string pattern)

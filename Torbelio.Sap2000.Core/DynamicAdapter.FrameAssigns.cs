@@ -1,8 +1,5 @@
 namespace Torbelio.Sap2000
 {
-    /// <summary>
-    /// Adapter for SAP2000 method wrappers
-    /// </summary>
     public sealed partial class DynamicAdapter : ISapAdapter
     {
         public int FrameObjSetEndLengthOffset(string name, bool autoOffset, double offsetI, double offsetJ, double rigid)

@@ -1,9 +1,5 @@
 namespace Torbelio.Sap2000
 {
-    /// <summary>
-    /// Adapter around the SAP2000 API object, bound late through <c>dynamic</c> dispatch.
-    /// Every call's return value is passed through <c>Code</c> and converted to an int.
-    /// </summary>
     public sealed partial class DynamicAdapter : ISapAdapter
     {
         public int PropMaterialSetMpIsotropic(string name, double e, double nu, double alpha) =>

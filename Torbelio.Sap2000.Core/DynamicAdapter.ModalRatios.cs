@@ -1,8 +1,5 @@
 namespace Torbelio.Sap2000
 {
-    /// <summary>
-    /// Wrapper for COM <c>SapModel</c> object.
-    /// </summary>
     public sealed partial class DynamicAdapter : ISapAdapter
     {
         public SapNameList DesignConcreteGetComboStrength()

@@ -4,9 +4,6 @@ using Binder = Microsoft.CSharp.RuntimeBinder.Binder;
 
 namespace Torbelio.Sap2000
 {
-    /// <summary>
-    /// Adapter implementation that uses dynamic binding to access SAP2000 API
-    /// </summary>
     public sealed partial class DynamicAdapter : ISapAdapter
     {
         // Object and property name lists

@@ -1,10 +1,5 @@
 namespace Torbelio.Sap2000
 {
-    /// <summary>
-    /// Runtime implementation of <see cref="ISapAdapter"/> backed by C#'s <c>dynamic</c>
-    /// keyword. Every method body here is resolved at runtime against the actual
-    /// <c>SapModel</c> object.
-    /// </summary>
     public sealed partial class DynamicAdapter : ISapAdapter
     {
         public int PropFrameSetRebarColumn(

@@ -1,9 +1,5 @@
 namespace Torbelio.Sap2000
 {
-    /// <summary>
-    /// SAP2000 Adapter.
-    /// Implements <see cref="ISapAdapter"/>.
-    /// </summary>
     public sealed partial class DynamicAdapter
         : ISapAdapter
     {

@@ -6,7 +6,7 @@ using System.Linq;
 namespace Torbelio.Sap2000
 {
     /// <summary>
-    /// ReadResults for ETABS: its results live in tables, read through the adapter as "table, fields,
+    /// Reads the results of an ETABS analysis: they live in tables, read through the adapter as "table, fields,
     /// rows" and folded to one row per story, case and direction or location. A table that fails is
     /// noted as a problem and the rest are still read.
     /// </summary>
