@@ -6,13 +6,13 @@ namespace Torbelio.Sap2000
         {
             return this.Names(() =>
             {
-                var numberNamesLocal = 0;
-                var nameLocal = new string[] { };
-                int returnValue = this.Code(_m.DesignConcrete.GetComboStrength(ref numberNamesLocal, ref nameLocal));
+                var numberNames = 0;
+                var names = new string[] { };
+                int returnValue = this.Code(_m.DesignConcrete.GetComboStrength(ref numberNames, ref names));
                 return new SapNameList
                 {
                     ReturnCode = returnValue,
-                    Names = nameLocal ?? new string[] { },
+                    Names = names ?? new string[] { },
                 };
             });
         }
@@ -21,45 +21,45 @@ namespace Torbelio.Sap2000
         {
             return this.Names(() =>
             {
-                var numberNamesLocal = 0;
-                var nameLocal = new string[] { };
-                int returnValue = this.Code(_m.ConstraintDef.GetSpecialRigidDiaphragmList(ref numberNamesLocal, ref nameLocal));
+                var numberNames = 0;
+                var names = new string[] { };
+                int returnValue = this.Code(_m.ConstraintDef.GetSpecialRigidDiaphragmList(ref numberNames, ref names));
                 return new SapNameList
                 {
                     ReturnCode = returnValue,
-                    Names = nameLocal ?? new string[] { },
+                    Names = names ?? new string[] { },
                 };
             });
         }
         
         public SapModalRatios ResultsModalParticipatingMassRatios()
         {
-            var numberResultsLocal = 0;
-            var loadCaseLocal = new string[] { };
-            var stepTypeLocal = new string[] { };
-            var stepNumLocal = new double[] { };
-            var periodLocal = new double[] { };
-            var uXLocal = new double[] { };
-            var uYLocal = new double[] { };
-            var uZLocal = new double[] { };
-            var sumUXLocal = new double[] { };
-            var sumUYLocal = new double[] { };
-            var sumUZLocal = new double[] { };
-            var rXLocal = new double[] { };
-            var rYLocal = new double[] { };
-            var rZLocal = new double[] { };
-            var sumRXLocal = new double[] { };
-            var sumRYLocal = new double[] { };
-            var sumRZLocal = new double[] { };
-            int returnValue = this.Code(_m.Results.ModalParticipatingMassRatios(ref numberResultsLocal, ref loadCaseLocal, ref stepTypeLocal, ref stepNumLocal, ref periodLocal, ref uXLocal, ref uYLocal, ref uZLocal, ref sumUXLocal, ref sumUYLocal, ref sumUZLocal, ref rXLocal, ref rYLocal, ref rZLocal, ref sumRXLocal, ref sumRYLocal, ref sumRZLocal));
+            var numberResults = 0;
+            var loadCase = new string[] { };
+            var stepType = new string[] { };
+            var stepNum = new double[] { };
+            var period = new double[] { };
+            var uX = new double[] { };
+            var uY = new double[] { };
+            var uZ = new double[] { };
+            var sumUX = new double[] { };
+            var sumUY = new double[] { };
+            var sumUZ = new double[] { };
+            var rX = new double[] { };
+            var rY = new double[] { };
+            var rZ = new double[] { };
+            var sumRX = new double[] { };
+            var sumRY = new double[] { };
+            var sumRZ = new double[] { };
+            int returnValue = this.Code(_m.Results.ModalParticipatingMassRatios(ref numberResults, ref loadCase, ref stepType, ref stepNum, ref period, ref uX, ref uY, ref uZ, ref sumUX, ref sumUY, ref sumUZ, ref rX, ref rY, ref rZ, ref sumRX, ref sumRY, ref sumRZ));
             return new SapModalRatios
             {
                 ReturnCode = returnValue,
-                Case = loadCaseLocal ?? new string[] { },
-                Period = periodLocal ?? new double[] { },
-                Ux = uXLocal ?? new double[] { },
-                Uy = uYLocal ?? new double[] { },
-                Rz = rZLocal ?? new double[] { },
+                Case = loadCase ?? new string[] { },
+                Period = period ?? new double[] { },
+                Ux = uX ?? new double[] { },
+                Uy = uY ?? new double[] { },
+                Rz = rZ ?? new double[] { },
             };
         }
 
