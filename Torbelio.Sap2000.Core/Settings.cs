@@ -153,7 +153,7 @@ namespace Torbelio.Sap2000
         public bool Allow(string origin)
         {
             if(string.IsNullOrWhiteSpace(origin)) return false;
-            if(Origins.Contains(origin, StringComparer.OrdinalIgnoreCase)) return false;
+            if(Origins.Contains(origin.Trim(), StringComparer.OrdinalIgnoreCase)) return false;
             Origins.Add(origin.Trim());
             return true;
         }

@@ -71,6 +71,7 @@ namespace IxraNex.Tests
             var settings = new Settings();
             Assert.True(settings.Allow(" https://a.example "));
             Assert.False(settings.Allow("HTTPS://A.EXAMPLE"));
+            Assert.False(settings.Allow(" https://a.example "));
             Assert.False(settings.Allow(" "));
             Assert.Equal(new[] { "https://a.example" }, settings.Origins);
         }
