@@ -153,7 +153,8 @@ namespace Torbelio.Sap2000
         /// Bind a caller's arguments to a candidate's parameter list, or return
         /// <c>null</c> if they cannot coexist.
         ///
-        /// <para>Supplied arguments are each coerced to the parameter type;
+        /// <para>Supplied arguments are each coerced to the parameter type,
+        /// and one that still does not fit it is a mismatch;
         /// omitted trailing arguments must be optional and receive their
         /// declared default.</para>
         /// </summary>
@@ -166,6 +167,8 @@ namespace Torbelio.Sap2000
                 if (i < args.Length)
                 {
                     result[i] = Coerce(args[i], parameters[i].ParameterType);
+                    if (result[i] != null && !Unwrap(parameters[i].ParameterType).IsInstanceOfType(result[i]))
+                        return null;
                     continue;
                 }
 

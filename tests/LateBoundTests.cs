@@ -13,6 +13,8 @@ namespace IxraNex.Tests
             public int Delete(string name, int itemType = 7) => itemType;
             public int exact() => 1;
             public int Exact() => 2;
+            public string Set(string name, double[] values) => "values";
+            public string Set(string name, double value) => "value";
         }
 
         public class Child
@@ -41,6 +43,8 @@ namespace IxraNex.Tests
             Assert.Equal(6.0, (double)model.Sub.Twice(3));
             Assert.Equal(2, (int)model.Exact());
             Assert.Equal(84.0, (double)model.sub.twice(42));
+            Assert.Equal("value", (string)model.Set("A", 2.0));
+            Assert.Equal("values", (string)model.Set("A", new[] { 1.0 }));
         }
 
         [Fact]
