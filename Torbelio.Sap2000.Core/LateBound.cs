@@ -127,7 +127,7 @@ namespace Torbelio.Sap2000
                     if (invoke == null)
                         continue;
 
-                    result = method.Invoke(_target, invoke);
+                    result = Wrap(method.Invoke(_target, invoke));
 
                     // Copy back rather than replace: the caller holds this same
                     // array and must observe in/out values in it.

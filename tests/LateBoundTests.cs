@@ -15,7 +15,11 @@ namespace IxraNex.Tests
             public int Exact() => 2;
             public string Set(string name, double[] values) => "values";
             public string Set(string name, double value) => "value";
+            public IPart Part() => new Hidden();
+            class Hidden : IPart { public int Size() => 3; }
         }
+
+        public interface IPart { int Size(); }
 
         public class Child
         {
@@ -43,6 +47,7 @@ namespace IxraNex.Tests
             Assert.Equal(6.0, (double)model.Sub.Twice(3));
             Assert.Equal(2, (int)model.Exact());
             Assert.Equal(84.0, (double)model.sub.twice(42));
+            Assert.Equal(3, (int)model.Part().Size());
             Assert.Equal("value", (string)model.Set("A", 2.0));
             Assert.Equal("values", (string)model.Set("A", new[] { 1.0 }));
         }
